@@ -121,8 +121,8 @@ namespace RssBandit.Tests
 				close(dialog);
 			};
 			timer.Start();
-			action();
-			timer.Stop();
+			try { action(); }
+			finally { timer.Stop(); }
 			return opened;
 		}
 

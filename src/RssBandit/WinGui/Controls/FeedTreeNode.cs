@@ -51,6 +51,12 @@ namespace RssBandit.WinGui.Controls
 			set { normalFont = value; Refresh(); }
 		}
 
+		/// <summary>The keys from the root down, without unread counters.</summary>
+		public new string FullPath
+		{
+			get { return Parent == null ? key : Parent.FullPath + "\\" + key; }
+		}
+
 		public new FeedTreeNode Parent { get { return base.Parent as FeedTreeNode; } }
 		public new FeedTreeNode FirstNode { get { return base.FirstNode as FeedTreeNode; } }
 		public new FeedTreeNode NextNode { get { return base.NextNode as FeedTreeNode; } }
