@@ -1,5 +1,7 @@
 using System;
+using System.Drawing;
 using System.IO;
+using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
 using RssBandit;
@@ -124,6 +126,20 @@ namespace RssBandit.Tests
 			try { action(); }
 			finally { timer.Stop(); }
 			return opened;
+		}
+
+		/// <summary>Raises a protected event method (OnDragDrop, OnMouseDown ...) as the control itself does.</summary>
+		protected static void Raise(Control control, string method, EventArgs e)
+		{
+			Application.DoEvents();
+			control.GetType().GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(control, new object[] { e });
+		}
+
+		/// <summary>A drag of data over node (null: below every node) in screen coordinates.</summary>
+		protected static DragEventArgs Drag(TreeView tree, FeedTreeNode node, object data, DragDropEffects allowed = DragDropEffects.Copy | DragDropEffects.Move)
+		{
+			Point p = tree.PointToScreen(node == null ? new Point(5, tree.ClientSize.Height - 3) : new Point(node.Bounds.X + 3, node.Bounds.Y + 3));
+			return new DragEventArgs(data as IDataObject ?? new DataObject(data), 0, p.X, p.Y, allowed, DragDropEffects.None);
 		}
 
 		public void Dispose()

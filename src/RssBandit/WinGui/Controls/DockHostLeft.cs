@@ -174,6 +174,7 @@ namespace RssBandit.WinGui.Controls
 																			relButtomSelectMenuSeparator1.CloneMenu(), 
 																			relBottomFeedDelete, 
 																			relButtomSelectMenuSeparator1.CloneMenu(), 
+																			advancedInfoCaption,
 																			relBottomFeedProperties});
 			// The root menu is the default. A right-click on empty space removes it.
 			this.treeFeeds.ContextMenu = this._treeRootContextMenu;
