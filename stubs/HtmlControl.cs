@@ -45,7 +45,9 @@ namespace System.Windows.Forms.Html
 			catch (Exception e)
 			{
 				WebException we = e as WebException;
-				int status = we != null && we.Response is HttpWebResponse ? (int)((HttpWebResponse)we.Response).StatusCode : 0;
+				HttpWebResponse response = we == null ? null : we.Response as HttpWebResponse;
+				int status = response != null ? (int)response.StatusCode : 0;
+				if (response != null) response.Close();
 				Raise(0x10f, new object[] { this, url, "", status, false });
 				return;
 			}

@@ -114,30 +114,19 @@ namespace RssBandit.Tests
 		[Fact]
 		public void FailingReadsLandInExceptionsAndRereadsAddNoItems()
 		{
-			HttpListener server = new HttpListener();
-			int port = new Random().Next(20000, 40000);
-			server.Prefixes.Add("http://127.0.0.1:" + port + "/");
-			server.Start();
-			new Thread(() => {
-				while (server.IsListening)
-					try { HttpListenerContext c = server.GetContext(); c.Response.StatusCode = 404; c.Response.Close(); } catch (Exception) { }
-			}).Start();
-			try
-			{
-				Start();
-				int errors = ((FeedTreeNode)Pane.ExceptionNode).UnreadCount;
-				FeedTreeNode missing = Subscribe(null, "http://127.0.0.1:" + port + "/missing.xml", "Missing");
-				string bad = Rss("bad"); File.WriteAllText(new Uri(bad).LocalPath, "<rss><channel>");
-				Subscribe(null, bad, "Bad");
-				Assert.Equal(errors + 2, ((FeedTreeNode)Pane.ExceptionNode).UnreadCount);
-				Assert.Equal(0, missing.UnreadCount);
-				FeedTreeNode good = Subscribe(null, Rss("good", "a", "b"), "Good");
-				Command(good, "cmdUpdateFeed");
-				Settle();
-				Assert.Equal(2, good.UnreadCount);
-				Assert.Equal(2, App.NewItemsFeed.items.Count);
-			}
-			finally { server.Close(); }
+			string site = Serve(path => null);
+			Start();
+			int errors = ((FeedTreeNode)Pane.ExceptionNode).UnreadCount;
+			FeedTreeNode missing = Subscribe(null, site + "missing.xml", "Missing");
+			string bad = Rss("bad"); File.WriteAllText(new Uri(bad).LocalPath, "<rss><channel>");
+			Subscribe(null, bad, "Bad");
+			Assert.Equal(errors + 2, ((FeedTreeNode)Pane.ExceptionNode).UnreadCount);
+			Assert.Equal(0, missing.UnreadCount);
+			FeedTreeNode good = Subscribe(null, Rss("good", "a", "b"), "Good");
+			Command(good, "cmdUpdateFeed");
+			Settle();
+			Assert.Equal(2, good.UnreadCount);
+			Assert.Equal(2, App.NewItemsFeed.items.Count);
 		}
 	}
 }

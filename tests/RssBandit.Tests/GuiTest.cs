@@ -1,6 +1,7 @@
 using System;
 using System.Drawing;
 using System.IO;
+using System.Net;
 using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
@@ -142,8 +143,36 @@ namespace RssBandit.Tests
 			return new DragEventArgs(data as IDataObject ?? new DataObject(data), 0, p.X, p.Y, allowed, DragDropEffects.None);
 		}
 
+		private HttpListener server;
+
+		/// <summary>Serves pages on 127.0.0.1 (a missing page: 404); returns the base address.</summary>
+		protected string Serve(Func<string, string> pages)
+		{
+			int port = new Random().Next(20000, 40000);
+			server = new HttpListener();
+			server.Prefixes.Add("http://127.0.0.1:" + port + "/");
+			server.Start();
+			AsyncCallback answer = null;
+			answer = result => {
+				try
+				{
+					HttpListenerContext c = server.EndGetContext(result);
+					server.BeginGetContext(answer, null);
+					string page = pages(c.Request.Url.AbsolutePath);
+					c.Response.StatusCode = page == null ? 404 : 200;
+					byte[] body = System.Text.Encoding.UTF8.GetBytes(page ?? "");
+					c.Response.OutputStream.Write(body, 0, body.Length);
+					c.Response.Close();
+				}
+				catch (Exception) { }
+			};
+			server.BeginGetContext(answer, null);
+			return "http://127.0.0.1:" + port + "/";
+		}
+
 		public void Dispose()
 		{
+			if (server != null) server.Close();
 			if (Main != null)
 			{
 				Main.Close();

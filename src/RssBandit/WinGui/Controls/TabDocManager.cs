@@ -97,6 +97,8 @@ namespace RssBandit.WinGui.Controls {
 			{
 				this.TabPages.Add(tab);
 			}
+			// Pages after the insert moved up one place, so every TabIndex is renumbered.
+			ResetTabIndex();
 				// Reset to -1 so the next selection change after this insert does not move a tab
 				// to the front of the history.
 				NowTabIndex = -1;
@@ -144,7 +146,7 @@ namespace RssBandit.WinGui.Controls {
 		public void CtrlTabKeyMessage(bool isBack)
 		{
 			isLock=true;
-			if (isBack )
+			if (!isBack )
 			{
 				TabPageCtrl tab = (TabPageCtrl)this.TabPages[++this.SelectedIndex % arrHistory.Count];
 				tab.Selected = true;
