@@ -30,6 +30,7 @@ namespace DockingSuite
 		{
 			Dock = DockStyle.Fill;
 			closeButton.Text = "x";
+			closeButton.FlatStyle = FlatStyle.Flat;
 			closeButton.SetBounds(0, 1, 18, 18);
 			closeButton.Click += delegate { if (selectedTab != null) selectedTab.Close(); };
 			Controls.Add(closeButton);

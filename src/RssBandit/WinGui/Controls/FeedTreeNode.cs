@@ -13,7 +13,7 @@ namespace RssBandit.WinGui.Controls
 
 	/// <summary>
 	/// A node of the feed or bookmark tree. Its Text is Key plus " (n)" while n items below it
-	/// are unread (smart folders keep Text equal to Key), and every node's count is the sum of
+	/// are unread (the Flagged folder keeps Text equal to Key: drops find it by its caption), and every node's count is the sum of
 	/// the counts below it.
 	/// </summary>
 	public class FeedTreeNode : TreeNode
@@ -91,7 +91,7 @@ namespace RssBandit.WinGui.Controls
 
 		private void Refresh()
 		{
-			Text = unreadCount > 0 && !(this is ISmartFolder) ? key + " (" + unreadCount + ")" : key;
+			Text = unreadCount > 0 && !(this is FlaggedItemsNode) ? key + " (" + unreadCount + ")" : key;
 			if (normalFont != null)
 				NodeFont = unreadCount > 0 ? new Font(normalFont, FontStyle.Bold) : normalFont;
 		}
