@@ -54,13 +54,11 @@ namespace RssBandit.Tests
 		}
 
 		/// <summary>Waits until no read is under way and its result reached the window.</summary>
-		protected static void Settle(RssBanditApplication app)
+		protected void Settle()
 		{
-			WaitFor(() => app.FeedHandler.AsyncRequestsPending() == 0);
+			WaitFor(() => App.FeedHandler.AsyncRequestsPending() == 0);
 			Application.DoEvents();
 		}
-
-		protected void Settle() { Settle(App); }
 
 		/// <summary>Subscribes a feed and waits until it was read.</summary>
 		protected FeedTreeNode Subscribe(string category, string url, string title)
