@@ -61,11 +61,7 @@ namespace DockingSuite
 		}
 	}
 
-	public class ControlClosedEventArgs : EventArgs
-	{
-		public readonly DockControl DockControl;
-		public ControlClosedEventArgs(DockControl control) { DockControl = control; }
-	}
+	public class ControlClosedEventArgs : EventArgs { }
 
 	public class DockControl : Control
 	{
@@ -82,7 +78,7 @@ namespace DockingSuite
 		{
 			Host().Visible = false;
 			if (Closed != null)
-				Closed(this, new ControlClosedEventArgs(this));
+				Closed(this, new ControlClosedEventArgs());
 		}
 
 		public void EnsureVisible(DockHost host)

@@ -59,7 +59,6 @@ namespace RssBandit
 			return guiMain;
 		}
 
-		public WinGuiMain MainForm { get { return guiMain; } }
 		public CommandMediator Mediator { get { return mediator; } }
 		public NewsHandler FeedHandler { get { return feedHandler; } }
 		public feedsFeed FlaggedItemsFeed { get { return flaggedItemsFeed; } }

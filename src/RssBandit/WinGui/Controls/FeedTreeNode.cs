@@ -47,7 +47,6 @@ namespace RssBandit.WinGui.Controls
 		/// <summary>The font while nothing below is unread; unread nodes show it bold.</summary>
 		public Font NormalFont
 		{
-			get { return normalFont; }
 			set { normalFont = value; Refresh(); }
 		}
 
