@@ -1,8 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Threading;
 using System.Windows.Forms;
 using RssBandit.WinGui.Controls;
 using Xunit;
