@@ -190,9 +190,12 @@ namespace RssBandit
 			FeedlistModified = true;
 		}
 
+		/// <summary>Unsubscribes the selected feed; a discovered feed's node is only taken away.</summary>
 		public void CmdDeleteFeed(ICommand sender)
 		{
-			if (SelectedFeed() != null) DeleteNode(Tree.CurrentSelectedNode);
+			FeedTreeNode node = Tree.CurrentSelectedNode;
+			if (node != null && node.Parent is FoundFeedsCategoryNode) Tree.RemoveFoundFeedNode(node);
+			else if (SelectedFeed() != null) DeleteNode(node);
 		}
 
 		public void CmdDeleteCategory(ICommand sender)

@@ -1,3 +1,4 @@
+using System;
 using System.Linq;
 using System.Windows.Forms;
 using RssBandit.WinGui.Controls;
@@ -77,6 +78,50 @@ namespace RssBandit.Tests
 			Raise(Tree, "OnDragDrop", Drag(Tree, linux, news.Text));
 			Assert.Equal(new[] { 3, 3, 3 }, new[] { linux.UnreadCount, linux.Parent.UnreadCount, Node("My Feeds").UnreadCount });
 			Assert.Equal("Tech\\Linux\\News", ((feedsFeed)App.FeedHandler.FeedsTable[kernel.Tag]).category);
+		}
+
+		[Fact]
+		public void CategoryRenamesAndMovesAreStoredWithTheirSubcategories()
+		{
+			Start("<categories><category>Tech</category><category>Tech\\Linux</category><category>Technology</category>" +
+				"<category>Empty</category><category>Empty\\Sub</category><category>Food</category></categories>");
+			Func<string> stored = () => System.IO.File.ReadAllText(System.IO.Path.Combine(Folder, "feedlist.xml"));
+			FeedTreeNode empty = Node("My Feeds", "Empty");
+			Pane.CurrentDragNode = empty;
+			Raise(Tree, "OnDragDrop", Drag(Tree, Node("My Feeds", "Food"), empty.Text));
+			Assert.Contains("<category>Food\\Empty\\Sub</category>", stored());
+			Rename(Node("My Feeds", "Tech"), "cmdRenameCategory", "IT");
+			Assert.Contains("<category>IT\\Linux</category>", stored());
+			Main.Close();
+			Start();
+			Assert.Equal(new[] { "Food", "Food\\Empty", "Food\\Empty\\Sub", "IT", "IT\\Linux", "Technology" }, App.FeedHandler.Categories.Cast<string>().OrderBy(c => c));
+			Assert.NotNull(Node("My Feeds", "Food", "Empty", "Sub"));
+		}
+
+		[Fact]
+		public void DiscoveredFeedsAreSubscribedWhereDroppedAndDeletedAlone()
+		{
+			Start();
+			string cooking = (string)Subscribe("Food", Rss("cooking"), "Cooking").Tag, kernel = Rss("kernel", "a");
+			Subscribe("News", Rss("world"), "World");
+			FeedTreeNode found = Node("Special Feeds", "Discovered Feeds"), news = Node("My Feeds", "News");
+			Main.DiscoverFeeds(kernel, "<link rel='alternate' type='application/rss+xml' title='K' href='" + kernel +
+				"'><link rel='alternate' type='application/rss+xml' href='" + cooking + "'>");
+			foreach (FeedTreeNode discovered in found.Nodes.Cast<FeedTreeNode>().ToArray())
+			{
+				Pane.CurrentDragNode = discovered;
+				Raise(Tree, "OnDragDrop", Drag(Tree, news, discovered.Tag));
+			}
+			Settle();
+			Assert.Equal(0, found.Nodes.Count);
+			Assert.Equal("News", ((feedsFeed)App.FeedHandler.FeedsTable[kernel]).category);
+			Assert.Equal(1, Node("My Feeds", "News", "K").UnreadCount);
+			Assert.Equal("Food", ((feedsFeed)App.FeedHandler.FeedsTable[cooking]).category);
+			Main.DiscoverFeeds(kernel, "<link rel='alternate' type='application/rss+xml' href='" + cooking + "'>");
+			Command(found.FirstNode, "cmdDeleteFeed");
+			Assert.Equal(0, found.Nodes.Count);
+			Assert.Equal(3, App.FeedHandler.FeedsTable.Count);
+			Assert.NotNull(Node("My Feeds", "Food", "Cooking"));
 		}
 
 		[Fact]

@@ -526,20 +526,11 @@ namespace RssBandit.WinGui.Controls
 						string targetCategory = this.BuildCategoryStoreName(eventNode);
 
 						// update category list
-						ArrayList cats = this.owner.FeedHandler.Categories;
-						// The loop runs over a copy because cats is changed inside it, and
-						// changing an ArrayList during foreach throws InvalidOperationException.
-						// Renamed entries are appended at the end of the list.
-						ArrayList oldCats = (ArrayList)cats.Clone();	// to maintain the order we remove and add again
-						foreach (String category in oldCats){
-							if (category.StartsWith(sourceCategory)) { //maybe we are on a toplevel category!
-								cats.Remove(category);
-								cats.Add(category.Replace(sourceCategory, targetCategory));
-							}
-						}
+						this.RenameCategories(sourceCategory, targetCategory);
 
 						// update all feed details
 						this.WalkdownThenRenameFeedCategory(treeNodeSource, targetCategory);
+						this.owner.FeedlistModified = true;
 				
 						e.CancelEdit = true;
 					}
@@ -665,6 +656,23 @@ namespace RssBandit.WinGui.Controls
 			// Returns null for the root node and for a feed placed directly under the root.
 			// Callers store null as "no category".
 			return null;
+		}
+
+		/// <summary>
+		/// Renames the category sourceCategory and its subcategories in the category list.
+		/// </summary>
+		private void RenameCategories(string sourceCategory, string targetCategory) {
+			ArrayList cats = this.owner.FeedHandler.Categories;
+			// The loop runs over a copy because cats is changed inside it, and
+			// changing an ArrayList during foreach throws InvalidOperationException.
+			// Renamed entries are appended at the end of the list.
+			ArrayList oldCats = (ArrayList)cats.Clone();	// to maintain the order we remove and add again
+			foreach (String category in oldCats){
+				if (category == sourceCategory || category.StartsWith(sourceCategory + "\\")) {
+					cats.Remove(category);
+					cats.Add(targetCategory + category.Substring(sourceCategory.Length));
+				}
+			}
 		}
 
 		/// <summary>
@@ -1189,6 +1197,12 @@ namespace RssBandit.WinGui.Controls
 
 			if (theNode.Type == FeedNodeType.Feed ) {
 				
+				if (theNode.Parent == this._foundFeedsCategoryNode) {	// a discovered feed is subscribed where it is dropped
+					this.RemoveFoundFeedNode(theNode);
+					this.owner.CmdNewFeed(this.BuildCategoryStoreName(target), (string)theNode.Tag, theNode.Key);
+					return;
+				}
+
 				// The feed entry is found by Tag, which holds the feed URL used as the FeedsTable
 				// key.
 				feedsFeed f = (feedsFeed)this.owner.FeedHandler.FeedsTable[theNode.Tag];
@@ -1223,16 +1237,7 @@ namespace RssBandit.WinGui.Controls
 
 			if (theNode.Type == FeedNodeType.Category ) {
 				
-				string targetCategory = this.BuildCategoryStoreName(target);
-				// For a category, the list loses the old category name and gains the name of the
-				// drop target, not the moved category's new full path.
 				string oldCategory = this.BuildCategoryStoreName(theNode);
-				
-				// update category list:
-				if (this.owner.FeedHandler.Categories.Contains(oldCategory))
-					this.owner.FeedHandler.Categories.Remove(oldCategory);
-				if (!this.owner.FeedHandler.Categories.Contains(targetCategory))
-					this.owner.FeedHandler.Categories.Add(targetCategory);
 
 				// counters:
 				this.treeFeeds.BeginUpdate();
@@ -1242,8 +1247,11 @@ namespace RssBandit.WinGui.Controls
 				}
 				theNode.Parent.Nodes.Remove(theNode);
 				target.Nodes.Add(theNode);
-				// 1. update all feed details:
+				// 1. update category list and all feed details:
+				string targetCategory = this.BuildCategoryStoreName(theNode);
+				this.RenameCategories(oldCategory, targetCategory);
 				this.WalkdownThenRenameFeedCategory(theNode, targetCategory);
+				this.owner.FeedlistModified = true;
 				// 2: update counters:
 				if (theNode.UnreadCount > 0) {
 					theNode.UpdateReadStatus(theNode.Parent, theNode.UnreadCount);
@@ -1463,6 +1471,16 @@ namespace RssBandit.WinGui.Controls
 				child = child.NextNode;
 			}
 			return list;
+		}
+
+		/// <summary>
+		/// Takes one feed out of the discovered-feeds category.
+		/// </summary>
+		internal void RemoveFoundFeedNode(FeedTreeNode node) {
+			node.UpdateReadStatus(node, 0);
+			node.Remove();
+			if (this._foundFeedsCategoryNode.Nodes.Count == 0)
+				this._foundFeedsCategoryNode.MoveToNormal();
 		}
 
 		/// <summary>
