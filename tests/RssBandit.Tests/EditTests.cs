@@ -113,13 +113,13 @@ namespace RssBandit.Tests
 				Raise(Tree, "OnDragDrop", Drag(Tree, news, discovered.Tag));
 			}
 			Settle();
-			Assert.Equal(0, found.Nodes.Count);
+			Assert.Empty(found.Nodes);
 			Assert.Equal("News", ((feedsFeed)App.FeedHandler.FeedsTable[kernel]).category);
 			Assert.Equal(1, Node("My Feeds", "News", "K").UnreadCount);
 			Assert.Equal("Food", ((feedsFeed)App.FeedHandler.FeedsTable[cooking]).category);
 			Main.DiscoverFeeds(kernel, "<link rel='alternate' type='application/rss+xml' href='" + cooking + "'>");
 			Command(found.FirstNode, "cmdDeleteFeed");
-			Assert.Equal(0, found.Nodes.Count);
+			Assert.Empty(found.Nodes);
 			Assert.Equal(3, App.FeedHandler.FeedsTable.Count);
 			Assert.NotNull(Node("My Feeds", "Food", "Cooking"));
 		}
