@@ -130,7 +130,7 @@ namespace RssBandit.Tests
 			Start();
 			FeedTreeNode kernel = Subscribe("Tech", Rss("kernel"), "Kernel");
 			Pane.CurrentDragNode = kernel;
-			foreach (FeedTreeNode target in new[] { Node("Special Feeds", "Discovered Feeds"), Node("Special Feeds", "New Items") })
+			foreach (FeedTreeNode target in new[] { Node("Special Feeds", "Discovered Feeds"), Node("Special Feeds", "New Items"), Node("Special Feeds", "Sent Items") })
 			{
 				DragEventArgs over = Drag(Tree, target, kernel.Tag);
 				Raise(Tree, "OnDragOver", over);

@@ -802,7 +802,7 @@ namespace RssBandit.WinGui.Controls
 			
 			if (this.CurrentDragNode != null) {
 				Point p = new Point(e.X, e.Y);
-				FeedTreeNode tn = (FeedTreeNode)this.treeFeeds.GetNodeAt(this.treeFeeds.PointToClient(p));
+				FeedTreeNode tn = (FeedTreeNode)this.treeFeeds.GetNodeAt(p);
 				if (tn == null) {
 					this.CurrentDragHighlightNode = null;
 				}
@@ -1542,7 +1542,7 @@ namespace RssBandit.WinGui.Controls
 			this.NewItemsNode.UpdateReadStatus();
 
 			// Add these to the treeview
-			root.Nodes.AddRange(new TreeNode[] {this._newItemsNode, this._flaggedFeedsNode, this._feedExceptionsNode});
+			root.Nodes.AddRange(new TreeNode[] {this._newItemsNode, this._flaggedFeedsNode, this._sentItemsNode, this._feedExceptionsNode});
 
 			// Discovered Category
 			AddFoundFeedsCategoryNode();

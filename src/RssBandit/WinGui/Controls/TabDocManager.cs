@@ -99,9 +99,8 @@ namespace RssBandit.WinGui.Controls {
 			}
 			// Pages after the insert moved up one place, so every TabIndex is renumbered.
 			ResetTabIndex();
-				// Reset to -1 so the next selection change after this insert does not move a tab
-				// to the front of the history.
-				NowTabIndex = -1;
+				// From here on, selections made by the user move their tab to the front of the history.
+				NowTabIndex = insertTab;
 			// The new tab becomes the most recently used entry, even when it is added without
 			// being selected.
 			arrHistory.Insert(0,tab);
