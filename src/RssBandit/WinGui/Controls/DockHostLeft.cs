@@ -373,7 +373,7 @@ namespace RssBandit.WinGui.Controls
 			// 
 			// dockHostLeft
 			// 
-			this.Colors.TabStripBackColor = System.Drawing.Color.FromArgb(((System.Byte)(255)), ((System.Byte)(251)), ((System.Byte)(233)));
+			this.Colors.TabStripBackColor = System.Drawing.Color.FromArgb(255, 251, 233);
 			this.Colors.UseCustomTabStripBackColor = true;
 			this.Controls.Add(this.dockFeedsPanel);
 			treeFeeds.Dock = DockStyle.Fill;
@@ -808,7 +808,7 @@ namespace RssBandit.WinGui.Controls
 				}
 				if (tn != null) {
 					if (tn.Type == FeedNodeType.Feed) {
-						this.CurrentDragHighlightNode = tn.Parent as FeedTreeNode;
+						this.CurrentDragHighlightNode = tn.Parent;
 					} else {
 						this.CurrentDragHighlightNode = tn;
 					}
@@ -908,7 +908,7 @@ namespace RssBandit.WinGui.Controls
 						// Store highlight parent only
 						if (targetNode.Type == FeedNodeType.Feed) 
 						{
-							this.CurrentDragHighlightNode = targetNode.Parent as FeedTreeNode;
+							this.CurrentDragHighlightNode = targetNode.Parent;
 							// Return None if discovered-category is one of parent nodes
 							// This feature is used to delete/move feeds from this category only
 							if (this.CurrentDragHighlightNode!= null && 
@@ -919,7 +919,7 @@ namespace RssBandit.WinGui.Controls
 							}
 						} 
 						else if (targetNode.Type == FeedNodeType.Category || 
-							((FeedTreeNode)this.GetRoot(RootFolderType.MyFeeds)).Equals(targetNode)) 
+							this.GetRoot(RootFolderType.MyFeeds).Equals(targetNode)) 
 						{
 							this.CurrentDragHighlightNode = targetNode;
 						} 
@@ -1005,7 +1005,7 @@ namespace RssBandit.WinGui.Controls
 							}
 						}
 						else if (targetNode.Type == FeedNodeType.Feed) {
-							this.CurrentDragHighlightNode = targetNode.Parent as FeedTreeNode;
+							this.CurrentDragHighlightNode = targetNode.Parent;
 							//check dragging into discovered-category, do not allow it:
 							if(this.CurrentDragHighlightNode.Equals(this._foundFeedsCategoryNode))
 							{
@@ -1013,7 +1013,7 @@ namespace RssBandit.WinGui.Controls
 								this.CurrentDragHighlightNode = null;
 							}
 						} else if (targetNode.Type == FeedNodeType.Category || 
-									((FeedTreeNode)this.GetRoot(RootFolderType.MyFeeds)).Equals(targetNode) ) {
+									this.GetRoot(RootFolderType.MyFeeds).Equals(targetNode) ) {
 							this.CurrentDragHighlightNode = targetNode;
 						} else {
 							e.Effect = DragDropEffects.None;
@@ -1060,7 +1060,7 @@ namespace RssBandit.WinGui.Controls
 				//move feed:
 				if (targetNode.Type == FeedNodeType.Feed) {
 					// A drop onto a feed means its parent category.
-					targetNode = (FeedTreeNode)targetNode.Parent;
+					targetNode = targetNode.Parent;
 				} 
 
 				// CurrentDragNode is set only by OnTreeFeedsItemDrag, so a non-null value means

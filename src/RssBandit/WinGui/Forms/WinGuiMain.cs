@@ -81,13 +81,13 @@ namespace RssBandit.WinGui.Forms
 			foreach (feedsFeed f in owner.FeedHandler.FeedsTable.Values)
 				AddFeedNode(f);
 			DockLeft.PopulateTreeSpecialFeeds(owner.FeedHandler.Categories, owner.FeedHandler.FeedsTable, null);
-			DockLeft.FeedNodes[0].Expand();
+			DockLeft.GetRoot(RootFolderType.MyFeeds).Expand();
 		}
 
 		/// <summary>The node of a category ("A\B"), created with its parents where missing; the root for none.</summary>
 		public FeedTreeNode GetCategoryNode(string category)
 		{
-			FeedTreeNode node = (FeedTreeNode)DockLeft.FeedNodes[0];
+			FeedTreeNode node = DockLeft.GetRoot(RootFolderType.MyFeeds);
 			if (category != null && category.Length > 0)
 				foreach (string name in category.Split('\\'))
 				{
@@ -124,7 +124,7 @@ namespace RssBandit.WinGui.Forms
 
 		public FeedTreeNode FindFeedNode(string url)
 		{
-			foreach (FeedTreeNode node in FeedNodesBelow((FeedTreeNode)DockLeft.FeedNodes[0]))
+			foreach (FeedTreeNode node in FeedNodesBelow(DockLeft.GetRoot(RootFolderType.MyFeeds)))
 				if (url.Equals(node.Tag)) return node;
 			return null;
 		}
