@@ -1023,12 +1023,12 @@ namespace RssBandit.WinGui.Controls
 				}
 				
 				// Handle scrolling
-				int delta = this.treeFeeds.ClientSize.Height;
-				int more = 25;
-				if (p.Y + more > delta) {
+				int treeHeight = this.treeFeeds.ClientSize.Height;
+				int scrollMargin = 25;
+				if (p.Y + scrollMargin > treeHeight) {
 					Win32.SendMessage(this.treeFeeds.Handle, WM_VSCROLL, SB_LINEDOWN, 0);
 				} else {
-					if (p.Y < more) 
+					if (p.Y < scrollMargin) 
 						Win32.SendMessage(this.treeFeeds.Handle, WM_VSCROLL, SB_LINEUP, 0);
 				}
 
