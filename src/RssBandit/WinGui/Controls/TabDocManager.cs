@@ -99,8 +99,8 @@ namespace RssBandit.WinGui.Controls {
 			}
 			// Pages after the insert moved up one place, so every TabIndex is renumbered.
 			ResetTabIndex();
-				// From here on, selections made by the user move their tab to the front of the history.
-				NowTabIndex = insertTab;
+			// From here on, selections made by the user move their tab to the front of the history.
+			NowTabIndex = insertTab;
 			// The new tab becomes the most recently used entry, even when it is added without
 			// being selected.
 			arrHistory.Insert(0,tab);
