@@ -105,77 +105,77 @@ namespace RssBandit.WinGui.Controls
 		protected void InitContextMenus() {
 
 			this._treeRootContextMenu = new ContextMenu();
-			AppContextMenuCommand relButtomSelectNewFeed = new AppContextMenuCommand("cmdNewFeed", this.owner.Mediator, new ExecuteCommandHandler(this.owner.CmdNewFeed), "RES_MenuNewFeedCaption", "RES_MenuNewFeedDesc", ShortcutHandler.ShortcutImageIndex.NewFeed);
-			relButtomSelectNewFeed.Shortcut = Shortcut.F4;
-			relButtomSelectNewFeed.ShowShortcut = true;
-			AppContextMenuCommand relButtomSelectNewCategory = new AppContextMenuCommand("cmdNewCategory", this.owner.Mediator, new ExecuteCommandHandler(this.owner.CmdNewCategory), "RES_MenuNewCategoryCaption", "RES_MenuNewCategoryDesc", ShortcutHandler.ShortcutImageIndex.NewCateogry);
-			relButtomSelectNewCategory.Shortcut = Shortcut.ShiftF4;
-			relButtomSelectNewCategory.ShowShortcut = true;
-			MenuItem relButtomSelectMenuSeparator1 = new MenuItem("-");
-			AppContextMenuCommand relButtomSelectUpdateSelected = new AppContextMenuCommand("cmdUpdateSelected", this.owner.Mediator, new ExecuteCommandHandler(this.owner.CmdUpdateSelected), "RES_MenuUpdateAllFeedsCaption", "RES_MenuUpdateAllFeedsDesc", ShortcutHandler.ShortcutImageIndex.UpdateSelected);
-			relButtomSelectUpdateSelected.Shortcut = Shortcut.CtrlF5;
-			relButtomSelectUpdateSelected.ShowShortcut = true;
-			AppContextMenuCommand relButtomSelectCatchUpSelected = new AppContextMenuCommand("cmdCatchUpCurrentSelectedNode", this.owner.Mediator, new ExecuteCommandHandler(this.owner.CmdCatchUpCurrentSelectedNode), "RES_MenuCatchUpOnAllCaption", "RES_MenuCatchUpOnAllDesc", ShortcutHandler.ShortcutImageIndex.CatchUpSelected);
-			AppContextMenuCommand relButtomSelectDeleteAll = new AppContextMenuCommand("cmdDeleteAll", this.owner.Mediator, new ExecuteCommandHandler(this.owner.CmdDeleteAll), "RES_MenuDeleteAllFeedsCaption", "RES_MenuDeleteAllFeedsDesc", ShortcutHandler.ShortcutImageIndex.DeleteAll);
-			AppContextMenuCommand relButtomSelectOptions = new AppContextMenuCommand("cmdShowMainAppOptions", this.owner.Mediator, new ExecuteCommandHandler(this.owner.CmdShowOptions), "RES_MenuAppOptionsCaption", "RES_MenuAppOptionsDesc", ShortcutHandler.ShortcutImageIndex.Properties);
+			AppContextMenuCommand rootNewFeed = new AppContextMenuCommand("cmdNewFeed", this.owner.Mediator, new ExecuteCommandHandler(this.owner.CmdNewFeed), "RES_MenuNewFeedCaption", "RES_MenuNewFeedDesc", ShortcutHandler.ShortcutImageIndex.NewFeed);
+			rootNewFeed.Shortcut = Shortcut.F4;
+			rootNewFeed.ShowShortcut = true;
+			AppContextMenuCommand rootNewCategory = new AppContextMenuCommand("cmdNewCategory", this.owner.Mediator, new ExecuteCommandHandler(this.owner.CmdNewCategory), "RES_MenuNewCategoryCaption", "RES_MenuNewCategoryDesc", ShortcutHandler.ShortcutImageIndex.NewCateogry);
+			rootNewCategory.Shortcut = Shortcut.ShiftF4;
+			rootNewCategory.ShowShortcut = true;
+			MenuItem rootMenuSeparator1 = new MenuItem("-");
+			AppContextMenuCommand rootUpdateSelected = new AppContextMenuCommand("cmdUpdateSelected", this.owner.Mediator, new ExecuteCommandHandler(this.owner.CmdUpdateSelected), "RES_MenuUpdateAllFeedsCaption", "RES_MenuUpdateAllFeedsDesc", ShortcutHandler.ShortcutImageIndex.UpdateSelected);
+			rootUpdateSelected.Shortcut = Shortcut.CtrlF5;
+			rootUpdateSelected.ShowShortcut = true;
+			AppContextMenuCommand rootCatchUpSelected = new AppContextMenuCommand("cmdCatchUpCurrentSelectedNode", this.owner.Mediator, new ExecuteCommandHandler(this.owner.CmdCatchUpCurrentSelectedNode), "RES_MenuCatchUpOnAllCaption", "RES_MenuCatchUpOnAllDesc", ShortcutHandler.ShortcutImageIndex.CatchUpSelected);
+			AppContextMenuCommand rootDeleteAll = new AppContextMenuCommand("cmdDeleteAll", this.owner.Mediator, new ExecuteCommandHandler(this.owner.CmdDeleteAll), "RES_MenuDeleteAllFeedsCaption", "RES_MenuDeleteAllFeedsDesc", ShortcutHandler.ShortcutImageIndex.DeleteAll);
+			AppContextMenuCommand rootOptions = new AppContextMenuCommand("cmdShowMainAppOptions", this.owner.Mediator, new ExecuteCommandHandler(this.owner.CmdShowOptions), "RES_MenuAppOptionsCaption", "RES_MenuAppOptionsDesc", ShortcutHandler.ShortcutImageIndex.Properties);
 
 			this._treeRootContextMenu.MenuItems.AddRange(new MenuItem[] { 
-																			  relButtomSelectNewFeed, 
-																			  relButtomSelectNewCategory, 
-																			  relButtomSelectMenuSeparator1, 
-																			  relButtomSelectUpdateSelected, 
-																			  relButtomSelectCatchUpSelected, 
-																			  relButtomSelectMenuSeparator1.CloneMenu(),
-																			  relButtomSelectDeleteAll, 
-																			  relButtomSelectMenuSeparator1.CloneMenu(),
-																			  relButtomSelectOptions});
+																			  rootNewFeed, 
+																			  rootNewCategory, 
+																			  rootMenuSeparator1, 
+																			  rootUpdateSelected, 
+																			  rootCatchUpSelected, 
+																			  rootMenuSeparator1.CloneMenu(),
+																			  rootDeleteAll, 
+																			  rootMenuSeparator1.CloneMenu(),
+																			  rootOptions});
 
 
 			this._treeCategoryContextMenu = new ContextMenu();
-			AppContextMenuCommand relBottomCategoryUpdate = new AppContextMenuCommand("cmdUpdateCategory", this.owner.Mediator, new ExecuteCommandHandler(this.owner.CmdUpdateCategory), "RES_MenuUpdateCategoryCaption", "RES_MenuUpdateCategoryDesc");
-			AppContextMenuCommand relBottomCategoryCatchUp = new AppContextMenuCommand("cmdCatchUpCurrentSelectedNode", this.owner.Mediator, new ExecuteCommandHandler(this.owner.CmdCatchUpCurrentSelectedNode), "RES_MenuCatchUpCategoryCaption", "RES_MenuCatchUpCategoryDesc", ShortcutHandler.ShortcutImageIndex.CatchUpCategory);
-			AppContextMenuCommand relBottomCategoryRename = new AppContextMenuCommand("cmdRenameCategory", this.owner.Mediator, new ExecuteCommandHandler(this.owner.CmdRenameCategory), "RES_MenuRenameCategoryCaption", "RES_MenuRenameCategoryDesc");
-			relBottomCategoryRename.Shortcut = Shortcut.F2;
-			relBottomCategoryRename.ShowShortcut = true;
-			AppContextMenuCommand relBottomCategoryDelete = new AppContextMenuCommand("cmdDeleteCategory", this.owner.Mediator, new ExecuteCommandHandler(this.owner.CmdDeleteCategory), "RES_MenuDeleteCategoryCaption", "RES_MenuDeleteCategoryDesc", ShortcutHandler.ShortcutImageIndex.Delete);
+			AppContextMenuCommand categoryUpdate = new AppContextMenuCommand("cmdUpdateCategory", this.owner.Mediator, new ExecuteCommandHandler(this.owner.CmdUpdateCategory), "RES_MenuUpdateCategoryCaption", "RES_MenuUpdateCategoryDesc");
+			AppContextMenuCommand categoryCatchUp = new AppContextMenuCommand("cmdCatchUpCurrentSelectedNode", this.owner.Mediator, new ExecuteCommandHandler(this.owner.CmdCatchUpCurrentSelectedNode), "RES_MenuCatchUpCategoryCaption", "RES_MenuCatchUpCategoryDesc", ShortcutHandler.ShortcutImageIndex.CatchUpCategory);
+			AppContextMenuCommand categoryRename = new AppContextMenuCommand("cmdRenameCategory", this.owner.Mediator, new ExecuteCommandHandler(this.owner.CmdRenameCategory), "RES_MenuRenameCategoryCaption", "RES_MenuRenameCategoryDesc");
+			categoryRename.Shortcut = Shortcut.F2;
+			categoryRename.ShowShortcut = true;
+			AppContextMenuCommand categoryDelete = new AppContextMenuCommand("cmdDeleteCategory", this.owner.Mediator, new ExecuteCommandHandler(this.owner.CmdDeleteCategory), "RES_MenuDeleteCategoryCaption", "RES_MenuDeleteCategoryDesc", ShortcutHandler.ShortcutImageIndex.Delete);
 
 			this._treeCategoryContextMenu.MenuItems.AddRange(new MenuItem[] { 
-																				relButtomSelectNewFeed.CloneMenu(),
-																				relButtomSelectNewCategory.CloneMenu(), 
-																				relButtomSelectMenuSeparator1.CloneMenu(), 
-																				relBottomCategoryUpdate, 
-																				relBottomCategoryCatchUp, 
-																				relBottomCategoryRename, 
-																				relButtomSelectMenuSeparator1.CloneMenu(), 
-																				relBottomCategoryDelete});
+																				rootNewFeed.CloneMenu(),
+																				rootNewCategory.CloneMenu(), 
+																				rootMenuSeparator1.CloneMenu(), 
+																				categoryUpdate, 
+																				categoryCatchUp, 
+																				categoryRename, 
+																				rootMenuSeparator1.CloneMenu(), 
+																				categoryDelete});
 
 			this._treeFeedContextMenu = new ContextMenu();
-			AppContextMenuCommand relBottomFeedUpdate = new AppContextMenuCommand("cmdUpdateFeed", this.owner.Mediator, new ExecuteCommandHandler(this.owner.CmdUpdateFeed), "RES_MenuUpdateThisFeedCaption", "RES_MenuUpdateThisFeedDesc");
-			relBottomFeedUpdate.Shortcut = Shortcut.F5;
-			relBottomFeedUpdate.ShowShortcut = true;
-			AppContextMenuCommand relBottomFeedCatchUp = new AppContextMenuCommand("cmdCatchUpCurrentSelectedNode", this.owner.Mediator, new ExecuteCommandHandler(this.owner.CmdCatchUpCurrentSelectedNode), "RES_MenuCatchUpThisFeedCaption", "RES_MenuCatchUpThisFeedDesc", ShortcutHandler.ShortcutImageIndex.CatchUpFeed);
-			relBottomFeedCatchUp.Shortcut = Shortcut.CtrlM;
-			relBottomFeedCatchUp.ShowShortcut = true;
-			AppContextMenuCommand relBottomFeedRename = new AppContextMenuCommand("cmdRenameFeed", this.owner.Mediator, new ExecuteCommandHandler(this.owner.CmdRenameFeed), "RES_MenuRenameThisFeedCaption", "RES_MenuRenameThisFeedDesc");
-			AppContextMenuCommand relBottomFeedDelete = new AppContextMenuCommand("cmdDeleteFeed", this.owner.Mediator, new ExecuteCommandHandler(this.owner.CmdDeleteFeed), "RES_MenuDeleteThisFeedCaption", "RES_MenuDeleteThisFeedDesc", ShortcutHandler.ShortcutImageIndex.Delete);
+			AppContextMenuCommand feedUpdate = new AppContextMenuCommand("cmdUpdateFeed", this.owner.Mediator, new ExecuteCommandHandler(this.owner.CmdUpdateFeed), "RES_MenuUpdateThisFeedCaption", "RES_MenuUpdateThisFeedDesc");
+			feedUpdate.Shortcut = Shortcut.F5;
+			feedUpdate.ShowShortcut = true;
+			AppContextMenuCommand feedCatchUp = new AppContextMenuCommand("cmdCatchUpCurrentSelectedNode", this.owner.Mediator, new ExecuteCommandHandler(this.owner.CmdCatchUpCurrentSelectedNode), "RES_MenuCatchUpThisFeedCaption", "RES_MenuCatchUpThisFeedDesc", ShortcutHandler.ShortcutImageIndex.CatchUpFeed);
+			feedCatchUp.Shortcut = Shortcut.CtrlM;
+			feedCatchUp.ShowShortcut = true;
+			AppContextMenuCommand feedRename = new AppContextMenuCommand("cmdRenameFeed", this.owner.Mediator, new ExecuteCommandHandler(this.owner.CmdRenameFeed), "RES_MenuRenameThisFeedCaption", "RES_MenuRenameThisFeedDesc");
+			AppContextMenuCommand feedDelete = new AppContextMenuCommand("cmdDeleteFeed", this.owner.Mediator, new ExecuteCommandHandler(this.owner.CmdDeleteFeed), "RES_MenuDeleteThisFeedCaption", "RES_MenuDeleteThisFeedDesc", ShortcutHandler.ShortcutImageIndex.Delete);
 			MenuItem advancedInfoCaption = new MenuItem(Resource.Manager["RES_MenuAdvancedFeedInfoCaption"]);
-			AppContextMenuCommand relBottomFeedProperties = new AppContextMenuCommand("cmdShowFeedProperties", this.owner.Mediator, new ExecuteCommandHandler(this.owner.CmdShowFeedProperties), "RES_MenuShowFeedPropertiesCaption", "RES_MenuShowFeedPropertiesDesc", ShortcutHandler.ShortcutImageIndex.Properties);
-			AppContextMenuCommand relBottomFeedNavigate = new AppContextMenuCommand("cmdNavigateToFeedHome", this.owner.Mediator, new ExecuteCommandHandler(this.owner.CmdNavigateFeedHome), "RES_MenuNavigateToFeedHomeCaption", "RES_MenuNavigateToFeedHomeDesc");
-			AppContextMenuCommand relBottomFeedLinkCosmos = new AppContextMenuCommand("cmdNavigateToFeedCosmos", this.owner.Mediator, new ExecuteCommandHandler(this.owner.CmdNavigateFeedLinkCosmos), "RES_MenuShowLinkCosmosCaption", "RES_MenuShowLinkCosmosCaption");
-			AppContextMenuCommand relBottomFeedViewSource = new AppContextMenuCommand("cmdViewSourceOfFeed", this.owner.Mediator, new ExecuteCommandHandler(this.owner.CmdViewSourceOfFeed), "RES_MenuViewSourceOfFeedCaption", "RES_MenuViewSourceOfFeedDesc");
-			AppContextMenuCommand relBottomFeedValidate = new AppContextMenuCommand("cmdValidateFeed", this.owner.Mediator, new ExecuteCommandHandler(this.owner.CmdValidateFeed), "RES_MenuValidateFeedCaption", "RES_MenuValidateFeedDesc");
+			AppContextMenuCommand feedProperties = new AppContextMenuCommand("cmdShowFeedProperties", this.owner.Mediator, new ExecuteCommandHandler(this.owner.CmdShowFeedProperties), "RES_MenuShowFeedPropertiesCaption", "RES_MenuShowFeedPropertiesDesc", ShortcutHandler.ShortcutImageIndex.Properties);
+			AppContextMenuCommand feedNavigate = new AppContextMenuCommand("cmdNavigateToFeedHome", this.owner.Mediator, new ExecuteCommandHandler(this.owner.CmdNavigateFeedHome), "RES_MenuNavigateToFeedHomeCaption", "RES_MenuNavigateToFeedHomeDesc");
+			AppContextMenuCommand feedLinkCosmos = new AppContextMenuCommand("cmdNavigateToFeedCosmos", this.owner.Mediator, new ExecuteCommandHandler(this.owner.CmdNavigateFeedLinkCosmos), "RES_MenuShowLinkCosmosCaption", "RES_MenuShowLinkCosmosCaption");
+			AppContextMenuCommand feedViewSource = new AppContextMenuCommand("cmdViewSourceOfFeed", this.owner.Mediator, new ExecuteCommandHandler(this.owner.CmdViewSourceOfFeed), "RES_MenuViewSourceOfFeedCaption", "RES_MenuViewSourceOfFeedDesc");
+			AppContextMenuCommand feedValidate = new AppContextMenuCommand("cmdValidateFeed", this.owner.Mediator, new ExecuteCommandHandler(this.owner.CmdValidateFeed), "RES_MenuValidateFeedCaption", "RES_MenuValidateFeedDesc");
 
-			advancedInfoCaption.MenuItems.AddRange(new MenuItem[]{relBottomFeedNavigate, relBottomFeedLinkCosmos, 
-																	 relBottomFeedViewSource, relBottomFeedValidate});
+			advancedInfoCaption.MenuItems.AddRange(new MenuItem[]{feedNavigate, feedLinkCosmos, 
+																	 feedViewSource, feedValidate});
 			this._treeFeedContextMenu.MenuItems.AddRange(new MenuItem[] { 
-																			relBottomFeedUpdate, 
-																			relBottomFeedCatchUp, 
-																			relBottomFeedRename, 
-																			relButtomSelectMenuSeparator1.CloneMenu(), 
-																			relBottomFeedDelete, 
-																			relButtomSelectMenuSeparator1.CloneMenu(), 
+																			feedUpdate, 
+																			feedCatchUp, 
+																			feedRename, 
+																			rootMenuSeparator1.CloneMenu(), 
+																			feedDelete, 
+																			rootMenuSeparator1.CloneMenu(), 
 																			advancedInfoCaption,
-																			relBottomFeedProperties});
+																			feedProperties});
 			// The root menu is the default. A right-click on empty space removes it.
 			this.treeFeeds.ContextMenu = this._treeRootContextMenu;
 
