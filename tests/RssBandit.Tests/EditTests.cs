@@ -78,6 +78,9 @@ namespace RssBandit.Tests
 			Raise(Tree, "OnDragDrop", Drag(Tree, linux, news.Text));
 			Assert.Equal(new[] { 3, 3, 3 }, new[] { linux.UnreadCount, linux.Parent.UnreadCount, Node("My Feeds").UnreadCount });
 			Assert.Equal("Tech\\Linux\\News", ((feedsFeed)App.FeedHandler.FeedsTable[kernel.Tag]).category);
+			Pane.CurrentDragNode = kernel;
+			Raise(Tree, "OnDragDrop", Drag(Tree, Node("My Feeds"), kernel.Tag));
+			Rename(linux.Parent, "cmdRenameCategory", "IT");
 		}
 
 		[Fact]

@@ -687,7 +687,7 @@ namespace RssBandit.WinGui.Controls
 				f.category = newCategory;
 				this.owner.FeedlistModified= true;
 
-				if (!this.owner.FeedHandler.Categories.Contains(newCategory))
+				if (newCategory != null && !this.owner.FeedHandler.Categories.Contains(newCategory))
 					this.owner.FeedHandler.Categories.Add(newCategory);
 
 			} else { // not a Feed, search feeds
@@ -1210,7 +1210,7 @@ namespace RssBandit.WinGui.Controls
 				f.category = targetCategory;
 
 				this.owner.FeedlistModified= true;		//settings
-				if (!this.owner.FeedHandler.Categories.Contains(targetCategory))
+				if (targetCategory != null && !this.owner.FeedHandler.Categories.Contains(targetCategory))
 					this.owner.FeedHandler.Categories.Add(targetCategory);
 
 				// counters:
