@@ -1,4 +1,6 @@
+using System;
 using System.Linq;
+using System.Reflection;
 using System.Windows.Forms;
 using RssBandit.WinGui.Controls;
 using RssComponents;
@@ -57,6 +59,10 @@ namespace RssBandit.Tests
 			FeedTreeNode kernel = Subscribe("Tech", Rss("kernel", "a", "b", "c"), "Kernel");
 			FeedTreeNode flagged = Node("Special Feeds", "Flagged Items");
 			Click(kernel);
+			Type ui = typeof(Control).Assembly.GetType("System.Windows.Forms.XplatUI");	// a posted Escape ends the next drag at once
+			ui.GetMethods(BindingFlags.NonPublic | BindingFlags.Static).First(m => m.Name == "PostMessage" && m.GetParameters().Length == 4)
+				.Invoke(null, new object[] { kernel.TreeView.Handle, Enum.ToObject(ui.Assembly.GetType("System.Windows.Forms.Msg"), 0x100), (IntPtr)27, IntPtr.Zero });
+			typeof(TreeView).GetMethod("OnItemDrag", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(kernel.TreeView, new object[] { new ItemDragEventArgs(MouseButtons.Left, kernel) });
 			Main.ListFeedItems.Items[0].Selected = Main.ListFeedItems.Items[2].Selected = true;
 			for (int i = 0; i < 2; i++)
 			{
@@ -66,6 +72,7 @@ namespace RssBandit.Tests
 				Raise(kernel.TreeView, "OnDragDrop", Drag(kernel.TreeView, flagged, "listview"));
 			}
 			Assert.Equal(2, flagged.UnreadCount);
+			Assert.Same(Node("My Feeds", "Tech"), kernel.Parent);
 			Assert.Equal(Flagged.FollowUp, ((NewsItem)Main.ListFeedItems.Items[2].Tag).flag);
 			Click(flagged);
 			Assert.Equal(new[] { "a", "c" }, Column(0));

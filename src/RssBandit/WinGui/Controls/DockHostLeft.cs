@@ -863,6 +863,9 @@ namespace RssBandit.WinGui.Controls
 						}
 						this.DoDragDrop(payload, DragDropEffects.Copy | DragDropEffects.Move);
 					}
+					// DoDragDrop has returned: the drag is over, dropped or refused.
+					this.CurrentDragHighlightNode = null;
+					this.CurrentDragNode = null;
 				}
 			}
 		}
