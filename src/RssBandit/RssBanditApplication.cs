@@ -179,6 +179,11 @@ namespace RssBandit
 			if (node == null) return;
 			foreach (FeedTreeNode feedNode in guiMain.FeedNodesBelow(node))
 				feedHandler.FeedsTable.Remove(feedNode.Tag);
+			foreach (NewsItem item in newItemsFeed.items.ToArray())
+				if (!feedHandler.FeedsTable.ContainsKey(item.feedLink))
+					newItemsFeed.items.Remove(item);
+			Tree.NewItemsNode.UpdateReadStatus();
+			guiMain.RefreshList(Tree._newItemsNode);
 			node.UpdateReadStatus(node, 0);
 			if (node.Type == FeedNodeType.Root)
 			{

@@ -73,11 +73,11 @@ namespace RssBandit.Tests
 			Subscribe("Tech\\Linux", Rss("distro", "a", "b"), "Distro");
 			Subscribe("News", Rss("world", "a"), "World");
 			Command(kernel, "cmdDeleteFeed");
-			Assert.Equal(3, Node("My Feeds").UnreadCount);
+			Assert.Equal(new[] { 3, 3 }, new[] { Node("My Feeds").UnreadCount, Pane._newItemsNode.UnreadCount });
 			Command(Node("My Feeds", "Tech"), "cmdDeleteCategory");
 			Assert.Equal(new object[] { 1, 1, "News" }, new object[] { Node("My Feeds").UnreadCount, App.FeedHandler.FeedsTable.Count, string.Join(",", App.FeedHandler.Categories.Cast<string>()) });
 			Command(Node("My Feeds"), "cmdDeleteAll");
-			Assert.Equal(new[] { 0, 0, 0 }, new[] { Node("My Feeds").Nodes.Count, Node("My Feeds").UnreadCount, App.FeedHandler.FeedsTable.Count });
+			Assert.Equal(new[] { 0, 0, 0, 0 }, new[] { Node("My Feeds").Nodes.Count, Node("My Feeds").UnreadCount, App.FeedHandler.FeedsTable.Count, Pane._newItemsNode.UnreadCount });
 			App = new RssBanditApplication(Folder);
 			Assert.Empty(App.FeedHandler.FeedsTable);
 		}
