@@ -81,6 +81,9 @@ namespace RssBandit.Tests
 			Pane.CurrentDragNode = kernel;
 			Raise(Tree, "OnDragDrop", Drag(Tree, Node("My Feeds"), kernel.Tag));
 			Rename(linux.Parent, "cmdRenameCategory", "IT");
+			Pane.CurrentDragNode = linux.Parent;
+			Raise(Tree, "OnDragDrop", Drag(Tree, linux, "IT"));
+			Assert.Same(Node("My Feeds", "IT"), linux.Parent);
 		}
 
 		[Fact]

@@ -1196,7 +1196,8 @@ namespace RssBandit.WinGui.Controls
 		public void MoveNode(FeedTreeNode theNode, FeedTreeNode target) {
 			
 			if (theNode == null || target == null) return;
-			if (theNode == target ) return;
+			for (FeedTreeNode n = target; n != null; n = n.Parent)
+				if (theNode == n) return;	// the node itself or a node below it
 
 			if (theNode.Type == FeedNodeType.Feed ) {
 				
